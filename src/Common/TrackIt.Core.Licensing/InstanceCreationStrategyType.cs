@@ -1,0 +1,9 @@
+namespace TrackIt.Core.Licensing
+{
+    public enum InstanceCreationStrategyType
+    {
+        NotDefined,
+        Singleton,
+        NonSingleton
+    }
+}

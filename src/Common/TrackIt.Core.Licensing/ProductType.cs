@@ -1,0 +1,8 @@
+namespace TrackIt.Core.Licensing
+{
+    public enum ProductType
+    {
+        Full,
+        Demo
+    }
+}
