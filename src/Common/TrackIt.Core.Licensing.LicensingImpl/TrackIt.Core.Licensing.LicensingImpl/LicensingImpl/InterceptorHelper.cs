@@ -39,22 +39,22 @@ namespace TrackIt.Core.Licensing.LicensingImpl
                             //
                             // get interceptor class name from Configuration Manager
                             //
-                            string k3_InterceptorClassFullName = null;
-                            k3_InterceptorClassFullName = Licensing.ConfigurationManager.DeploymentSpec.InterceptorClass;
+                            string interceptorClassFullName = null;
+                            interceptorClassFullName = Licensing.ConfigurationManager.DeploymentSpec.InterceptorClass;
 
                             //
                             // check if the value is null or empty string
                             //
-                            if (ValueUtility.IsNotEmptyOrNullString(k3_InterceptorClassFullName))
+                            if (ValueUtility.IsNotEmptyOrNullString(interceptorClassFullName))
                             {
-                                _interceptorClassReflectedType = Type.GetType(k3_InterceptorClassFullName);
+                                _interceptorClassReflectedType = Type.GetType(interceptorClassFullName);
 
                                 //
                                 // check if the type exists
                                 //
                                 if (_interceptorClassReflectedType == null)
                                 {
-                                    throw new LicensingException(ErrorCode.ComponentInitializationError, "Service Interceptor type: " + k3_InterceptorClassFullName);
+                                    throw new LicensingException(ErrorCode.ComponentInitializationError, "Service Interceptor type: " + interceptorClassFullName);
                                 }
                             }
                         }

@@ -268,9 +268,9 @@ namespace TrackIt.Core.Licensing.LicensingImpl
 
                         // create the instance creation startegy based on the configuration
                         ConfigurationSection cs = RampComponentConfiguration.GetComponentFrameworkConfigurationSection();
-                        string k3_FactoryClassName = cs.GetParameter(Enum.GetName(typeof(InstanceCreationStrategyType), strategyType) + "InstanceCreationStrategy").GetAttribute("Class").Value;
-                        Type k3_FactoryClass = Type.GetType(k3_FactoryClassName);
-                        CreationStrategy = (IInstanceCreationStrategy)Activator.CreateInstance(k3_FactoryClass);
+                        string factoryClassName = cs.GetParameter(Enum.GetName(typeof(InstanceCreationStrategyType), strategyType) + "InstanceCreationStrategy").GetAttribute("Class").Value;
+                        Type factoryClass = Type.GetType(factoryClassName);
+                        CreationStrategy = (IInstanceCreationStrategy)Activator.CreateInstance(factoryClass);
 
                         Log.Debug(ServiceLoggingCategory, "Using " + CreationStrategy + " to obtain instance of LicensingImpl");
                     }
