@@ -39,8 +39,7 @@ namespace TrackIt.Core.Licensing.LicensingImpl
                             //
                             // get interceptor class name from Configuration Manager
                             //
-                            string interceptorClassFullName = null;
-                            interceptorClassFullName = Licensing.ConfigurationManager.DeploymentSpec.InterceptorClass;
+                            string interceptorClassFullName = Licensing.ConfigurationManager.DeploymentSpec.InterceptorClass;
 
                             //
                             // check if the value is null or empty string

@@ -288,8 +288,7 @@ namespace TrackIt.Core.Licensing.LicensingImpl
         {
             string name = "Licensing";
             string password = ComponentEncryption.CreateComponentPassword(name);
-            ComponentName cName = new ComponentName(name, password);
-            return cName;
+            return new ComponentName(name, password);
         }
 
         public override InstanceInformation GetInstanceInformation()
